@@ -4,11 +4,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using static ScanOrders.PlantsLib.PlantsException;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static ScanOrders.PlantsLib.UtilityClass;
 
 namespace ScanOrders {
     /// <summary>

@@ -1,20 +1,13 @@
 using Android.Graphics;
 using Android.Media;
-using Android.Net.Wifi;
 using Android.OS;
-using Android.Preferences;
-using Android.Text.Format;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
 using NorviRio;
-using Java.Net;
 using Plugin.CurrentActivity;
-using PracticeManagementMobile.DataTypes;
 using ScanOrders.PlantsLib;
 using System;
 using System.Collections.Generic;
-using static Android.Bluetooth.BluetoothClass;
 using static Android.Content.Context;
 
 namespace ScanOrders

@@ -1,5 +1,4 @@
 using System;
-using ScanOrders.Helpers;
 using ScanOrders.PlantsLib;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

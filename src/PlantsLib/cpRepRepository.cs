@@ -49,7 +49,7 @@ namespace ScanOrders.PlantsLib
         }
         public int Count()
         {
-            return _repDB.GetElements<Rep>().Count;
+            return _repDB.GetElements<Rep>().Count();
         }
 
         public void Clear()

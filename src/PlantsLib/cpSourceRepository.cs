@@ -50,7 +50,7 @@ namespace ScanOrders.PlantsLib
 
         public int Count()
         {
-            return _sourceDB.GetElements<Source>().Count;
+            return _sourceDB.GetElements<Source>().Count();
         }
 
         public void Clear()
