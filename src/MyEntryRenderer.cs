@@ -5,6 +5,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ScanOrders.MyEntryField), typeof(ScanOrders.MyEntryRenderer))]
+
 namespace ScanOrders
 {
     public class MyEntryRenderer : EntryRenderer
