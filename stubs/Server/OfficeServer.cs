@@ -48,9 +48,13 @@ namespace ScanOrders.Server
             Task.Run(AcceptLoop);
         }
 
+        readonly List<TcpClient> _clients = new List<TcpClient>();
+
         public void Dispose()
         {
             _listener.Stop();
+            lock (_clients)
+                _clients.ForEach(c => c.Dispose());
         }
 
         async Task AcceptLoop()
@@ -60,12 +64,27 @@ namespace ScanOrders.Server
                 TcpClient client;
                 try { client = await _listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Serve(client));
+                lock (_clients)
+                    _clients.Add(client);
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
         /// <summary>One connection: LOGIN first, then any number of requests.</summary>
         void Serve(TcpClient client)
+        {
+            try
+            {
+                ServeRequests(client);
+            }
+            finally
+            {
+                lock (_clients)
+                    _clients.Remove(client);
+            }
+        }
+
+        void ServeRequests(TcpClient client)
         {
             using (client)
             using (var stream = client.GetStream())

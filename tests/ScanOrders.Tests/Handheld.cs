@@ -57,11 +57,16 @@ namespace ScanOrders.Tests
         /// <summary>The page on top: the top modal page, else the navigation page's current page.</summary>
         public Page Top => Navigation.ModalStack.LastOrDefault() ?? Main.CurrentPage;
 
-        /// <summary>What the phone's renderers do for a page that comes on screen.</summary>
+        Page _shown;
+
+        /// <summary>What the phone's renderers do for a page that comes (back) on screen.</summary>
         public void Show(Page page)
         {
+            _shown?.SendDisappearing();
             page.IsPlatformEnabled = true;
             page.SendAppearing();
+            _shown = page;
+            Pump();
         }
 
         public void Pump()
@@ -101,6 +106,8 @@ namespace ScanOrders.Tests
             CPGlobals.PlantsLib.ClearInventory(null);
             CPGlobals.PlantsLib.Download(null);
             Pump();
+            Main.PopToRootAsync();
+            Show(Main.RootPage);
         }
 
         public object ServerValue(string sql, params string[] args)

@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 using Xunit;
 
 namespace ScanOrders.Tests
@@ -9,6 +10,20 @@ namespace ScanOrders.Tests
         {
             using var phone = new Handheld();
             Assert.IsType<OrderListPage>(phone.Top);
+            Assert.False(phone.Top.FindByName<Xamarin.Forms.StackLayout>("ErrorPanel").IsVisible);
+            using var bare = new Handheld(settings: false);
+            Assert.Equal("Unable to connect to server:\nThe server settings are not filled in. Enter them in the Settings screen.",
+                bare.Dialog("alert").Message);
+        }
+
+        [Fact]
+        public void AnotherPhoneShowsTheUnsupportedDevicePanel()
+        {
+            using var phone = new Handheld(model: "Pixel", manufacturer: "Google");
+            var list = phone.Top;
+            Assert.True(list.FindByName<Xamarin.Forms.StackLayout>("ErrorPanel").IsVisible);
+            Assert.Contains("Invalid device type: Pixel", list.FindByName<Xamarin.Forms.Label>("ErrorLabel").Text);
+            Assert.False(list.FindByName<Xamarin.Forms.Button>("MenuButton").IsEnabled);
         }
     }
 }

@@ -18,6 +18,12 @@ namespace Android.App
     {
         readonly View _content = new View();
 
+        /// <summary>Android gives every app its own files folder, the personal folder.</summary>
+        public Activity()
+        {
+            System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
+        }
+
         public View CurrentFocus { get; set; }
 
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -63,8 +64,11 @@ namespace Xamarin.Forms.Platform.Android
 
         public bool IsCurrentThread => Thread.CurrentThread == _thread;
 
-        /// <summary>True while something outside the queue (a loading dialog, say) still works.</summary>
-        public static Func<bool> Busy { get; set; } = () => false;
+        /// <summary>The app still works outside the queue while it shows a loading dialog.</summary>
+        static bool Busy()
+        {
+            return Acr.UserDialogs.UserDialogs.Open.Any(d => d.Kind == "loading");
+        }
 
         internal static void Attach()
         {

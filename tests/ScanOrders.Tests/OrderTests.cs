@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ScanOrders.PlantsLib;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ScanOrders.Tests
+{
+    /// <summary>The screens of one order: new order, add by location, order info.</summary>
+    public class OrderTests
+    {
+        static OrderDetailPage NewOrder(Handheld phone, string customer)
+        {
+            var list = phone.Top;
+            phone.Tap(list, "NewButton");
+            var picker = Assert.IsType<SelectACustomerPage>(phone.Top);
+            var custList = picker.FindByName<ListView>("CustList");
+            custList.SelectedItem = ((List<Customer>)custList.ItemsSource).Single(c => c.Name == customer);
+            phone.Tap(picker, "SaveButton");
+            var detail = Assert.IsType<OrderDetailPage>(phone.Top);
+            phone.Show(detail);
+            return detail;
+        }
+
+        [Fact]
+        public void NewOrderForACustomerOpensItsDetailPage()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            var detail = NewOrder(phone, "Veggies R Us");
+
+            var order = Assert.Single(CPGlobals.PlantsLib.OrderRepository.GetAllOrders());
+            Assert.Equal("VGRU", order.Shipno);
+            Assert.Equal("110", order.Slsno);
+            Assert.Equal("New-1", order.Orderno);
+            Assert.Equal(order.Id, CPGlobals.ActiveOrderId);
+            Assert.Equal("Veggies R Us", detail.FindByName<Label>("Customerlabel").Text);
+            Assert.Equal("Order #New-1", detail.FindByName<Label>("OrdernoLabel").Text);
+        }
+
+        [Fact]
+        public void QuantityAddedByLocationBecomesAPricedLineInTheFooter()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            var detail = NewOrder(phone, "Plant Mart");
+            phone.Tap(detail, "AddByLocationButton");
+            var add = Assert.IsType<AddByLocationPage>(phone.Top);
+            phone.Show(add);
+            phone.Type(add.FindByName<Entry>("SourceEntry"), "F1");
+            Assert.True(add.FindByName<ListView>("TrackidList").IsVisible);
+            Assert.True(add.FindByName<Grid>("PlantFilter").IsVisible);
+
+            var lots = (IEnumerable<TrackidCellViewModel>)add.FindByName<ListView>("TrackidList").ItemsSource;
+            var cell = new TrackidCell { BindingContext = lots.Single(l => l.Trackid == "T0001") };
+            phone.Type(cell.QtyEntry, "12");
+            cell = new TrackidCell { BindingContext = lots.Single(l => l.Trackid == "T0002") };
+            phone.Type(cell.QtyEntry, "3");
+
+            phone.Tap(add, "BackButton");
+            phone.Show(detail);
+            var line = Assert.Single(CPGlobals.PlantsLib.Ordtl1Repository.GetOrderItems(CPGlobals.ActiveOrderId));
+            Assert.Equal(15, line.Qty);
+            Assert.Equal("v", line.PriceOrigin);
+            Assert.Equal("Items: 1", detail.FindByName<Label>("ItemsLabel").Text);
+            Assert.Equal("Plants: 15", detail.FindByName<Label>("PlantsLabel").Text);
+            Assert.EndsWith("60.00", detail.FindByName<Label>("TotalLabel").Text);
+        }
+
+        [Fact]
+        public void OrderInfoIsSavedWhenTheScreenIsLeft()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            var detail = NewOrder(phone, "Plant Mart");
+            phone.Tap(detail, "OrderInfoButton");
+            var info = Assert.IsType<OrderInfoPage>(phone.Top);
+            phone.Show(info);
+            Assert.Equal("110 - Dave Miller", info.FindByName<Label>("RepNameLabel").Text);
+            phone.Type(info.FindByName<Entry>("PONumberEntry"), "PO-42");
+            info.FindByName<DatePicker>("DtewtdPicker").Date = new DateTime(2027, 1, 15);
+            phone.Tap(info, "BackButton");
+            info.SendDisappearing();
+
+            var order = CPGlobals.PlantsLib.OrderRepository.GetOrder(CPGlobals.ActiveOrderId);
+            Assert.Equal("PO-42", order.POnumber);
+            Assert.Equal(new DateTime(2027, 1, 15), order.Dtewtd);
+            Assert.True(CPGlobals.PlantsLib.OrderRepository.NeedsUpload(order));
+        }
+
+        [Fact]
+        public void CustomerFilterIsACaseInsensitiveNamePrefix()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            var vm = new SelectACustomerViewModel("all");
+            vm.FilterCustString = "pl";
+            Assert.Equal(new[] { "Plant Mart", "Plants To Go" }, vm.FilteredCustList.Select(c => c.Name));
+            vm.FilterCustString = "";
+            Assert.Equal(5, vm.FilteredCustList.Count);
+        }
+    }
+}
