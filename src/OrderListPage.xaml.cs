@@ -51,6 +51,7 @@ public partial class OrderListPage : ContentPage
             OrderList.IsVisible = false;
             MenuButton.IsEnabled = false;
             NewButton.IsEnabled = false;
+            ActionButton.IsEnabled = false;
             ErrorButton.Clicked += (sender, e) =>
             {
                 System.Diagnostics.Process.GetCurrentProcess().Kill();
@@ -82,7 +83,8 @@ public partial class OrderListPage : ContentPage
     protected override void OnAppearing() {
         CheckForConnection();
 
-        if (CPGlobals.PlantsLib.CustRepository.Count() == 0) {
+        // NewButton stays disabled while the device-type error is showing.
+        if (ErrorPanel.IsVisible || CPGlobals.PlantsLib.CustRepository.Count() == 0) {
             NewButton.IsEnabled = false;
         }
         else {

@@ -10,7 +10,7 @@ namespace ScanOrders.Tests
         {
             using var phone = new Handheld();
             Assert.IsType<OrderListPage>(phone.Top);
-            Assert.False(phone.Top.FindByName<Xamarin.Forms.StackLayout>("ErrorPanel").IsVisible);
+            Assert.False(phone.Top.FindByName<StackLayout>("ErrorPanel").IsVisible);
             using var bare = new Handheld(settings: false);
             Assert.Equal("Unable to connect to server:\nThe server settings are not filled in. Enter them in the Settings screen.",
                 bare.Dialog("alert").Message);
@@ -21,9 +21,12 @@ namespace ScanOrders.Tests
         {
             using var phone = new Handheld(model: "Pixel", manufacturer: "Google");
             var list = phone.Top;
-            Assert.True(list.FindByName<Xamarin.Forms.StackLayout>("ErrorPanel").IsVisible);
-            Assert.Contains("Invalid device type: Pixel", list.FindByName<Xamarin.Forms.Label>("ErrorLabel").Text);
-            Assert.False(list.FindByName<Xamarin.Forms.Button>("MenuButton").IsEnabled);
+            Assert.True(list.FindByName<StackLayout>("ErrorPanel").IsVisible);
+            Assert.Contains("Invalid device type: Pixel", list.FindByName<Label>("ErrorLabel").Text);
+            Assert.False(list.FindByName<Button>("MenuButton").IsEnabled);
+            Assert.False(list.FindByName<Button>("ActionButton").IsEnabled);
+            phone.DownloadInventory();
+            Assert.False(list.FindByName<Button>("NewButton").IsEnabled);
         }
     }
 }
