@@ -89,8 +89,11 @@ namespace ScanOrders.Tests
             Pump();
         }
 
+        /// <summary>The newest dialog of that kind, waiting a while for work in the background.</summary>
         public OpenDialog Dialog(string kind)
         {
+            for (int i = 0; i < 40 && !UserDialogs.Open.Any(d => d.Kind == kind); i++)
+                Pump();
             return UserDialogs.Open.Last(d => d.Kind == kind);
         }
 
