@@ -782,6 +782,9 @@ namespace ScanOrders.PlantsLib
 
 
             ord.Uploaded = true;
+            ord.ServerSlsno = ord.Slsno;
+            ord.ServerDtewtd = ord.Dtewtd;
+            ord.ServerPOnumber = ord.POnumber;
             _orderDB.SaveElement<Orderh>(ord);
             return 0;
         }

@@ -61,6 +61,23 @@ namespace ScanOrders.Tests
         }
 
         [Fact]
+        public void UploadAndLockOfAChangedDownloadedOrderLeavesNothingToUpload()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            var lib = CPGlobals.PlantsLib;
+            lib.OrderRepository.DownloadOrders(lib.CustRepository.FindCustomer("PTGO"));
+            var order = lib.OrderRepository.FindOrder("5002");
+            order.POnumber = "PO-NEW";
+            lib.OrderRepository.Update(order);
+            Upload(phone, "Upload & Lock");
+
+            Assert.Equal("Orders uploaded successfully.", phone.Dialog("alert").Message);
+            Assert.Equal("PO-NEW", phone.ServerValue("SELECT pono FROM orders WHERE orderno='5002'"));
+            Assert.False(lib.OrderRepository.NeedsUpload());
+        }
+
+        [Fact]
         public void UploadAndPrintWritesTheOrderAndRemovesIt()
         {
             using var phone = new Handheld();
