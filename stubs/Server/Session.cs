@@ -47,7 +47,7 @@ namespace ScanOrders.Server
                     reply.Text(Report(args[1], parms));
                     break;
                 case "SEQKEY":
-                    if (OfficeServer.Command(_db, "UPDATE seqfile SET lastkey=lastkey+1 WHERE name=$1", new object[] { args[0] }).ExecuteNonQuery() != 1)
+                    if (Execute("UPDATE seqfile SET lastkey=lastkey+1 WHERE name=$1", args[0]) != 1)
                         reply.Fail("Unknown sequence: " + args[0]);
                     else
                         reply.String(Convert.ToString(OfficeServer.Scalar(_db, "SELECT lastkey FROM seqfile WHERE name=$1", args[0])));
@@ -66,13 +66,7 @@ namespace ScanOrders.Server
         {
             using var cmd = OfficeServer.Command(_db, OfficeServer.NumberPlaceholders(sql), args);
             using var reader = cmd.ExecuteReader();
-            var rows = new List<object[]>();
-            while (reader.Read())
-            {
-                var row = new object[reader.FieldCount];
-                reader.GetValues(row);
-                rows.Add(row);
-            }
+            var rows = ReadAll(reader);
             var types = Enumerable.Range(0, reader.FieldCount).Select(i =>
             {
                 string declared = reader.GetDataTypeName(i).ToUpperInvariant();
@@ -105,6 +99,11 @@ namespace ScanOrders.Server
         {
             using var cmd = OfficeServer.Command(_db, sql, args);
             using var reader = cmd.ExecuteReader();
+            return ReadAll(reader);
+        }
+
+        static List<object[]> ReadAll(SqliteDataReader reader)
+        {
             var rows = new List<object[]>();
             while (reader.Read())
             {
