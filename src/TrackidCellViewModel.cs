@@ -34,7 +34,6 @@ namespace ScanOrders
             _qtystr = _savedqty == 0 ? "" : _savedqty.ToString(CultureInfo.InvariantCulture);
         }
 
-        public string Trackid => _prdtl2.Trackid;
         public string Pltnme => _prdtl2.Pltnme;
         public string ProdDescr => _product == null ? "" : _product.ProdDescr;
         public double CatPrc => _product == null ? 0 : _product.CatPrc;

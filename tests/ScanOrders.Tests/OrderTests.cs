@@ -53,9 +53,11 @@ namespace ScanOrders.Tests
             Assert.True(add.FindByName<Grid>("PlantFilter").IsVisible);
 
             var lots = (IEnumerable<TrackidCellViewModel>)add.FindByName<ListView>("TrackidList").ItemsSource;
-            var cell = new TrackidCell { BindingContext = lots.Single(l => l.Trackid == "T0001") };
+            // Lots come by plant, product and sell date: T0001 (sold 05/01/26) then T0002.
+            Assert.Equal("05/01/26", lots.ElementAt(0).Selldate);
+            var cell = new TrackidCell { BindingContext = lots.ElementAt(0) };
             phone.Type(cell.QtyEntry, "12");
-            cell = new TrackidCell { BindingContext = lots.Single(l => l.Trackid == "T0002") };
+            cell = new TrackidCell { BindingContext = lots.ElementAt(1) };
             phone.Type(cell.QtyEntry, "3");
 
             phone.Tap(add, "BackButton");
