@@ -79,7 +79,6 @@ namespace NorviRio
                 int rc = open();
                 if (rc != 0)
                 {
-                    close();
                     if (rc == -3)
                     {
                         setLicenseState(LicenseState.Unknown);
@@ -188,10 +187,7 @@ namespace NorviRio
             {
                 bool own = _stream == null;
                 if (own && open() != 0)
-                {
-                    close();
                     return null;
-                }
                 try
                 {
                     return request(command, args);
@@ -206,7 +202,7 @@ namespace NorviRio
 
         /// <summary>
         /// Connects and logs in: 0, or -1 (settings not filled in), -2 (server not reached),
-        /// -3 (login refused), with the reason in LastError.
+        /// -3 (login refused), with the reason in LastError. A failure leaves no connection open.
         /// </summary>
         private int open()
         {
