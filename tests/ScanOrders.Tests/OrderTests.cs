@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Android.Views;
+using Plugin.CurrentActivity;
 using ScanOrders.PlantsLib;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace ScanOrders.Tests
@@ -68,6 +72,59 @@ namespace ScanOrders.Tests
             Assert.Equal("Items: 1", detail.FindByName<Label>("ItemsLabel").Text);
             Assert.Equal("Plants: 15", detail.FindByName<Label>("PlantsLabel").Text);
             Assert.EndsWith("60.00", detail.FindByName<Label>("TotalLabel").Text);
+        }
+
+        static IEnumerable<Label> Labels(Element e)
+        {
+            return ((IElementController)e).LogicalChildren.SelectMany(c => c is Label l ? new[] { l } : Labels(c));
+        }
+
+        [Fact]
+        public void ProductsNarrowsByTypedIdAndShowsTheChosenProductsInfo()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            var detail = NewOrder(phone, "Plant Mart");
+            phone.Tap(detail, "ProductsButton");
+            var picker = Assert.IsType<SelectAProductPage>(phone.Top);
+            picker.FindByName<Entry>("ProductEntry").Text = "3003";
+            var products = picker.FindByName<ListView>("ProductList");
+            var product = Assert.Single(((IEnumerable<Product>)products.ItemsSource));
+            Assert.Equal("30032B2", product.ServerProductId);
+            products.SelectedItem = product;
+            phone.Tap(picker, "SaveButton");
+
+            var info = Assert.IsType<ProductInfoPage>(phone.Top);
+            Assert.Equal("Hydrangea Endless Summer", info.FindByName<Label>("PlantLabel").Text);
+            Assert.Equal("150", info.FindByName<Label>("AvailLabel").Text);
+            var texts = Labels(info).Select(l => l.Text).ToList();
+            int breaks = texts.IndexOf("Vol. Break");
+            Assert.Equal("10", texts[breaks + 2]);
+            Assert.EndsWith("18.50", texts[breaks + 3]);
+
+            info.FindByName<Button>("BackButton").SendClicked();
+            phone.Tap(detail, "ProductsButton");
+            phone.Tap(phone.Top, "BackButton");
+            Assert.Same(detail, phone.Top);
+        }
+
+        [Fact]
+        public void HandheldEntryOfAQuantityIsRightAlignedAndTakesDigitsCaretAndHash()
+        {
+            using var phone = new Handheld();
+            var type = Registrar.Registered.GetHandlerType(typeof(MyEntryField));
+            var qty = (EntryRenderer)Activator.CreateInstance(type, CrossCurrentActivity.Current.Activity);
+            qty.SetElement(new TrackidCell().QtyEntry);
+            Assert.Equal(GravityFlags.CenterVertical | GravityFlags.Right, qty.Control.Gravity);
+            Assert.True(qty.Control.SelectAllOnFocus);
+            qty.Control.Type("12ab^#");
+            Assert.Equal("12^#", qty.Control.Text);
+
+            var add = new AddByLocationPage(CPGlobals.PlantsLib.OrderRepository.Add());
+            var source = (EntryRenderer)Activator.CreateInstance(type, CrossCurrentActivity.Current.Activity);
+            source.SetElement(add.FindByName<MyEntryField>("SourceEntry"));
+            source.Control.Type("F1");
+            Assert.Equal("F1", source.Control.Text);
         }
 
         [Fact]

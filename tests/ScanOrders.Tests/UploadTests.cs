@@ -61,6 +61,26 @@ namespace ScanOrders.Tests
         }
 
         [Fact]
+        public void UploadAndLockFromTheOrdersOwnPageGoesBackToTheList()
+        {
+            using var phone = new Handheld();
+            phone.DownloadInventory();
+            NewOrder(phone);
+            var list = phone.Main.RootPage;
+            phone.Show(list);
+            list.FindByName<ListView>("OrderList").NotifyRowTapped(0);
+            var detail = Assert.IsType<OrderDetailPage>(phone.Top);
+            phone.Show(detail);
+            phone.Tap(detail, "ActionButton");
+            phone.Answer("actionsheet", "Upload & Lock");
+
+            Assert.Equal("Order uploaded successfully.", phone.Dialog("alert").Message);
+            Assert.Same(list, phone.Top);
+            Assert.Equal("scanner", phone.ServerValue("SELECT logname FROM orders WHERE orderno='6001'"));
+            Assert.Equal(15.0, phone.ServerValue("SELECT curqty FROM ordtl1 WHERE orderno='6001'"));
+        }
+
+        [Fact]
         public void UploadAndLockOfAChangedDownloadedOrderLeavesNothingToUpload()
         {
             using var phone = new Handheld();
