@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace ScanOrders.PlantsLib
 {
@@ -9,8 +8,6 @@ namespace ScanOrders.PlantsLib
         string LastError { get; }
         event EventHandler<OrderChangedEventArgs> OrderListChanged;
         void Clear();
-        void OrderChanged(object sender, OrderChangedEventArgs args);
-        void InformClientOfDelete();
         bool NeedsUpload();
         bool NeedsUpload(Orderh ord);
         Orderh GetOrder(int ordId);
@@ -24,11 +21,6 @@ namespace ScanOrders.PlantsLib
         int DownloadOrders(Customer cust);
         bool UploadAllOrders(string action);
         bool UploadOrder(Orderh ord, string action);
-        Task<bool> uploadorderwrapper(Orderh ord, string action);
-        Task<bool> uploadorderasync(Orderh ord, string action);
-        bool uploadorder(Orderh ord, string action);
-        bool UnlockOrder(Orderh ord);
-        bool PrintOrder(Orderh ord);
         bool PrintAll();
     }
 }

@@ -8,16 +8,13 @@ namespace ScanOrders.PlantsLib
     {
         string LastError { get; }
         event EventHandler<OrderChangedEventArgs> OrderChanged;
-        int Updates { get; set; }
         List<Ordtl1> GetOrderItems(int orderId);
         List<Ordtl1> DumpTable();
         void Clear();
         void DeleteOrder(int orderId);
-        Ordtl1 CreateLine();
         bool CheckForChanges(int orderId);
         Ordtl1 AddOrUpdateOrderItem(int orderid, Prdtl2 prdtl2, double qty);
         void CalcPrice(ref Ordtl1 lineitem);
-        void SaveItem(Ordtl1 oitem);
         int ParseDetails(CP_RESULT detailresult);
         bool UploadOrderItems(Orderh ord);
     }

@@ -10,12 +10,9 @@ namespace ScanOrders.PlantsLib
         int Count();
         Product GetProduct(int pid);
         Product FindProduct(string product);
-        Product FindUpc(string upc);
         List<Product> GetAllProducts();
-        List<Product> GetProductsForPltno(string pltno);
         List<Product> GetFilteredProducts(string prod);
         void CalcPrice(ref Ordtl1 lineitem);
         TimeSpan DownloadProducts();
-        void CreateDummyData();
     }
 }
