@@ -30,8 +30,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
             MainThread.Attach();
@@ -40,17 +38,14 @@ namespace Xamarin.Forms.Platform.Android
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            IsInitialized = true;
         }
     }
 
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
-        public static Application LoadedApplication { get; private set; }
-
+        /// <summary>Nothing to draw it on: the app is Application.Current from its construction.</summary>
         public void LoadApplication(Application application)
         {
-            LoadedApplication = application ?? throw new ArgumentNullException(nameof(application));
         }
     }
 
