@@ -151,12 +151,17 @@ namespace ScanOrders.Server
             }
         }
 
+        /// <summary>An order's header: number, customer, its name, rep, date wanted, PO number.</summary>
+        const string OrderHeader = "SELECT o.orderno, o.shipno, c.name, o.slsno, o.dtewtd, o.pono FROM orders o " +
+            "LEFT JOIN customer c ON c.customer=o.shipno WHERE o.orderno=$1";
+
         string Report(string name, Dictionary<string, string> parms)
         {
             var r = new ReportText();
             string Parm(string key) => parms.TryGetValue(key, out var v) ? v : "";
             string orderno = Parm("ORDERNO");
             bool orderExists = Convert.ToInt32(OfficeServer.Scalar(_db, "SELECT count(*) FROM orders WHERE orderno=$1", orderno)) > 0;
+            string orderResult = orderExists ? "Success!" : "Order " + orderno + " not found.";
             string user = Parm("USERNAME").Length > 0 ? Parm("USERNAME") : _user;
             string today = DateTime.Today.ToString("yyyy-MM-dd");
             switch (name)
@@ -195,8 +200,7 @@ namespace ScanOrders.Server
                     r.Table("orderdtl", "Orderno", "Linenumber<INT>", "ServerProductId", "Qty<REAL>", "PrcChg<MONEY>", "PriceOrigin");
                     foreach (string o in ordernos)
                     {
-                        foreach (var row in Rows("SELECT o.orderno, o.shipno, c.name, o.slsno, o.dtewtd, o.pono FROM orders o " +
-                            "LEFT JOIN customer c ON c.customer=o.shipno WHERE o.orderno=$1", o))
+                        foreach (var row in Rows(OrderHeader, o))
                             r.Row("orderhdr", row);
                         foreach (var row in Rows("SELECT orderno, trackid, picked FROM picklist WHERE orderno=$1", o))
                             r.Row("pickitems", row);
@@ -205,7 +209,7 @@ namespace ScanOrders.Server
                     }
                     break;
                 case "scan_finishorderh":
-                    r.Result(orderExists ? "Success!" : "Order " + orderno + " not found.");
+                    r.Result(orderResult);
                     break;
                 case "scan_finishupdate":
                     if (orderExists)
@@ -215,15 +219,15 @@ namespace ScanOrders.Server
                         Execute("UPDATE orders SET dtewtd=$1, slsno=$2, pono=$3, logname=$4, internaldate=$5 WHERE orderno=$6",
                             wanted, Parm("SLSNO"), Parm("PONO"), lockedBy, lockedBy == null ? null : today, orderno);
                     }
-                    r.Result(orderExists ? "Success!" : "Order " + orderno + " not found.");
+                    r.Result(orderResult);
                     break;
                 case "scan_deleteordtl1a":
                     Execute("DELETE FROM ordtl1 WHERE orderno=$1", orderno);
-                    r.Result(orderExists ? "Success!" : "Order " + orderno + " not found.");
+                    r.Result(orderResult);
                     break;
                 case "scan_finishordtl1a":
                     Execute("UPDATE orders SET totqty=(SELECT COALESCE(SUM(curqty),0) FROM ordtl1 WHERE orderno=$1) WHERE orderno=$1", orderno);
-                    r.Result(orderExists ? "Success!" : "Order " + orderno + " not found.");
+                    r.Result(orderResult);
                     break;
                 default:
                     return "ERROR: unknown report " + name + "\n";
@@ -245,8 +249,7 @@ namespace ScanOrders.Server
             else
             {
                 string orderno = Regex.Match(commandLine, @"-parameters=ORDERNO=(\S+)").Groups[1].Value;
-                var header = Rows("SELECT o.orderno, o.shipno, c.name, o.slsno, o.dtewtd, o.pono FROM orders o " +
-                    "LEFT JOIN customer c ON c.customer=o.shipno WHERE o.orderno=$1", orderno);
+                var header = Rows(OrderHeader, orderno);
                 if (header.Count == 0)
                     stdout = "Order " + orderno + " not found.";
                 else
