@@ -102,7 +102,7 @@ namespace ScanOrders.Tests
             Assert.Equal("10", texts[breaks + 2]);
             Assert.EndsWith("18.50", texts[breaks + 3]);
 
-            info.FindByName<Button>("BackButton").SendClicked();
+            phone.Tap(info, "BackButton");
             phone.Tap(detail, "ProductsButton");
             phone.Tap(phone.Top, "BackButton");
             Assert.Same(detail, phone.Top);
