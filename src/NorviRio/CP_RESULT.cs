@@ -29,8 +29,7 @@ namespace NorviRio
             FieldTypes = null;
             CurrentRow = 0;
             FieldCount = 0;
-            // ErrorMessage starts as the passed text, so any non-empty value given here makes
-            // ParseQuery stop after the first row and report that text.
+            // ErrorMessage starts as the passed text; ParseQuery clears it before it reads rows.
             ErrorMessage = errormsg;
         }
 
@@ -93,10 +92,11 @@ namespace NorviRio
                 short[] sizelist = null;
                 short[] types = null;
                 string[][] fieldvalues = null;
-                // Counters are reset so that parsing a second buffer into the same object does not
-                // keep the old field count.
+                // Counters and the error are reset so that parsing a second buffer into the same
+                // object does not keep the old field count or an earlier error.
                 CurrentRow = 0;
                 FieldCount = 0;
+                ErrorMessage = "";
 
                 try
                 {
@@ -230,8 +230,7 @@ namespace NorviRio
                             // add the dr to the collective DataTable object
                             FieldValues.Rows.Add(dr);
 
-                            // Any error, including a non-empty ErrorMessage from before this call,
-                            // stops after the current row.
+                            // A missing value stops after the current row.
                             if (ErrorMessage.Length > 0) break;
                         }
                     }
@@ -383,7 +382,7 @@ namespace NorviRio
                 }
 
                 // An empty type means string. The size is parsed only for strings, and a
-                // non-numeric size throws into the catch below with the fieldname still set.
+                // non-numeric size throws into the catch below, which clears the fieldname.
                 if (typestr == "" || String.Compare(typestr, "STRING", true) == 0)
                 {
                     if (sizestr.Length != 0)
@@ -438,10 +437,9 @@ namespace NorviRio
             {
                 ErrorMessage = "GetField: Exception thrown while parsing: " + ex.Message;
                 cputilities.Log(ErrorMessage);
+                fi.fieldname = "";
             }
             
-            // After an exception the partly filled FieldInfo is still returned with its name, so
-            // callers see a field even though ErrorMessage is set.
             return fi;
         }
     }

@@ -60,9 +60,9 @@ namespace NorviRio
             {
                 _lasterror = "GetProcessResult: Exception thrown: " + ex.Message;
                 cputilities.Log(_lasterror);
-                // After a failed read _status keeps whatever was read before the failure, so
-                // Status can differ from the -1 returned here.
-                return -1;
+                // Status reports the failed read too.
+                _status = -1;
+                return _status;
             }
             return _status;
         }

@@ -151,7 +151,7 @@ namespace NorviRio
                         table_name += headerLine[i];
                     }
 
-                    if ((i == headerLine.Length) && table_name.Length == 0)
+                    if (table_name.Length == 0)
                     {
                         ErrorMessage = "ParseReport: No table name found in header.";
                         cputilities.Log(ErrorMessage);

@@ -45,6 +45,8 @@ namespace ScanOrders.Tests
         {
             var r = new CP_RESULT();
             Assert.Equal("ParseQuery: Unexpected end of file found", r.ParseQuery(new PacketParser(QueryBuffer(40))));
+            Assert.Equal("", r.ParseQuery(new PacketParser(QueryBuffer())));
+            Assert.Equal(2, r.FieldValues.Rows.Count);
             Assert.StartsWith("ParseQuery: Exception thrown", new CP_RESULT().ParseQuery(new PacketParser(QueryBuffer(6))));
         }
 
