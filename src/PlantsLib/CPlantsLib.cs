@@ -219,7 +219,7 @@ namespace ScanOrders.PlantsLib
 			if (dlg != null)
 				dlg.Title = "Loading Products";
 			DateTime prodstart = DateTime.Now;
-            _productrepository.DownloadProducts();
+            rc = _productrepository.DownloadProducts() != TimeSpan.Zero;
 			DateTime prodstop = DateTime.Now;
 			TimeSpan prodtime = prodstop.Subtract(prodstart);
 			int prods = _productrepository.GetAllProducts().Count;
@@ -234,7 +234,7 @@ namespace ScanOrders.PlantsLib
 			if (dlg != null)
 				dlg.Title = "Loading Inventory";
 			DateTime inventstart = DateTime.Now;
-            _prdtl2repository.DownloadInventory();
+            rc = _prdtl2repository.DownloadInventory() == "Success!";
             DateTime inventstop = DateTime.Now;
 			TimeSpan inventtime = inventstop.Subtract(inventstart);
 			int inventitems = _prdtl2repository.GetAllPrdtl2s().Count;

@@ -167,8 +167,9 @@ namespace ScanOrders.PlantsLib
 
         /// <summary>
         /// Turns the "list" table from scan_getlocations into local lot records. Returns an empty
-        /// string on success or a message naming the first missing column. Only lots whose Trackid
-        /// is not already stored are added. Existing ones are left as they are.
+        /// string on success, a message naming the first missing column, or the error of the last
+        /// row that could not be read. Only lots whose Trackid is not already stored are added.
+        /// Existing ones are left as they are.
         /// </summary>
         private string parselocations(NorviRio.CP_RESULT result)
         {
@@ -318,14 +319,14 @@ namespace ScanOrders.PlantsLib
 							}
 							catch (Exception exc)
 							{
-								// The error is recorded and shown, and parsing goes on with the
-								// next rows. The method still returns an empty errmsg, so
-								// DownloadInventory reports success.
+								// The error is recorded, shown and returned, so DownloadInventory
+								// reports it; parsing goes on with the next rows, and the lot that
+								// failed is not added.
 								_lasterror = "Exception caught while parsing table returned by scan_getlocations: " + exc.Message;
 								Acr.UserDialogs.UserDialogs.Instance.Alert(_lasterror, "Error!");
+								errmsg = _lasterror;
+								continue;
 							}
-							// This runs whether or not the try block finished, so a record can be
-							// added with only the fields set before the exception.
 							trackidlist.Add(trackidrec);
 						}
 					}

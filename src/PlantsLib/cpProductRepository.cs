@@ -176,8 +176,8 @@ namespace ScanOrders.PlantsLib
         }
 
         /// <summary>
-        /// Returns only the parse time. TimeSpan.Zero means the download or parse failed, and the
-        /// user has already been alerted.
+        /// Returns only the parse time. TimeSpan.Zero means the download or parse failed, the
+        /// user has already been alerted, and LastError holds the reason.
         /// </summary>
         public TimeSpan DownloadProducts()
         {
@@ -209,6 +209,7 @@ namespace ScanOrders.PlantsLib
                         msg += ".";                   
 
                     NorviRio.cputilities.Log(msg);
+                    _lasterror = msg;
                     Acr.UserDialogs.UserDialogs.Instance.Alert(msg, "Error!");
                     return TimeSpan.Zero;
                 }
@@ -218,6 +219,7 @@ namespace ScanOrders.PlantsLib
                     string msg = "DownloadProducts: scan_getproducts returned an error: " + result.ErrorMessage;
 
                     NorviRio.cputilities.Log(msg);
+                    _lasterror = msg;
                     Acr.UserDialogs.UserDialogs.Instance.Alert(msg, "Error!");
                     return TimeSpan.Zero;
                 }
@@ -236,6 +238,7 @@ namespace ScanOrders.PlantsLib
                 {
                     string msg3 = "DownloadProducts: error parsing table returned by scan_getproducts: " + msg2;
                     NorviRio.cputilities.Log(msg3);
+                    _lasterror = msg3;
                     Acr.UserDialogs.UserDialogs.Instance.Alert(msg3, "Error!");
                     return TimeSpan.Zero;
                 }
@@ -245,6 +248,7 @@ namespace ScanOrders.PlantsLib
                 string msg = "DownloadProducts: scan_getproducts threw an exception: "+ ex.Message;
 
                 NorviRio.cputilities.Log(msg);
+                _lasterror = msg;
                 Acr.UserDialogs.UserDialogs.Instance.Alert(msg, "Error!");
                 return TimeSpan.Zero;
             }

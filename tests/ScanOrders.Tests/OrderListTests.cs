@@ -39,6 +39,29 @@ namespace ScanOrders.Tests
         }
 
         [Fact]
+        public void AFailedInventoryOrProductDownloadStopsWithItsError()
+        {
+            using var phone = new Handheld();
+            var list = phone.Top;
+            string FirstLineAfterDownload(string droppedTable)
+            {
+                CPGlobals.CPServer.Sql("DROP TABLE " + droppedTable);
+                phone.Tap(list, "MenuButton");
+                phone.Tap(list, "DownloadInvButton");
+                phone.Answer("confirm", "Ok");
+                var messages = Assert.IsType<ListPage>(phone.Main.CurrentPage);
+                phone.Show(messages);
+                string first = ((System.Collections.Generic.IEnumerable<string>)messages.FindByName<ListView>("CustList").ItemsSource).First();
+                phone.Main.PopToRootAsync();
+                phone.Show(list);
+                return first;
+            }
+
+            Assert.StartsWith("DownloadInventory: Error returned from scan_getlocations", FirstLineAfterDownload("sources"));
+            Assert.StartsWith("DownloadProducts: No result returned", FirstLineAfterDownload("products"));
+        }
+
+        [Fact]
         public void DownloadOrdersLocksTheCustomersOrdersToTheUser()
         {
             using var phone = new Handheld();
