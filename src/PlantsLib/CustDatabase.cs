@@ -50,8 +50,11 @@ namespace ScanOrders.PlantsLib
         /// </summary>
         public void Clear ()
         {
-            DeleteAll<Customer>();
-            Execute("update sqlite_sequence set seq = 0 where name = 'Customer';");
+            lock (locker)
+            {
+                DeleteAll<Customer>();
+                Execute("update sqlite_sequence set seq = 0 where name = 'Customer';");
+            }
         }
     }
 }
