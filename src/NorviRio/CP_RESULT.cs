@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 
 namespace NorviRio
 {
@@ -136,7 +137,7 @@ namespace NorviRio
 
                         // Convert field info into a more useful list
                         fieldlist = new ArrayList();
-                        FieldValues = new DataTable("ReportOutput");
+                        FieldValues = new DataTable("ReportOutput") { Locale = CultureInfo.InvariantCulture };
 
                         for (int i = 0; i < FieldCount; i++)
                         {

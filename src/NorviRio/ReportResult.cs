@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 
 namespace NorviRio
 {
@@ -252,7 +253,7 @@ namespace NorviRio
                     atable.FieldNames = new string[atable.FieldCount];
                     
                     // Create a DataTable of the correct column names
-                    atable.FieldValues = new DataTable("ReportOutput");
+                    atable.FieldValues = new DataTable("ReportOutput") { Locale = CultureInfo.InvariantCulture };
 
                     // check we are not having any errors building the headerline
                     if (ErrorMessage.Length > 0)

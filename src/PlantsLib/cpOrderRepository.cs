@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
+using System.Globalization;
 
 
 using NorviRio;
@@ -723,7 +724,7 @@ namespace ScanOrders.PlantsLib
                 return -2;
             }
  
-            if (ord.Dtewtd == ord.ServerDtewtd && ord.POnumber == ord.ServerPOnumber && !lockit)
+            if (ord.Slsno == ord.ServerSlsno && ord.Dtewtd == ord.ServerDtewtd && ord.POnumber == ord.ServerPOnumber && !lockit)
                 return 0;
 
             string wtd;
@@ -733,7 +734,7 @@ namespace ScanOrders.PlantsLib
             try
             {
                 DateTime dte = ord.Dtewtd;
-                wtd = dte.ToString("MM/dd/yy");
+                wtd = dte.ToString("MM/dd/yy", CultureInfo.InvariantCulture);
                 Dictionary<string, string> parms = new Dictionary<string, string>();
                 parms["CPWRITER"] = "1";
                 parms["HEADER"] = "yes";

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NorviRio;
 using System.Data;
+using System.Globalization;
 
 
 // Order items.
@@ -119,7 +120,8 @@ namespace ScanOrders.PlantsLib
             newitem.ServerProdId = prdtl2.ServerProductId;
             newitem.Pltno = prdtl2.Pltno;
             newitem.NeedsCalc = true;
-            SaveItem(newitem);
+            // Stored as it is, with Qty 0, so it has an Id for the pick; SaveItem would delete it.
+            _ordtl1DB.SaveElement<Ordtl1>(newitem);
             return newitem;
         }
 
@@ -565,19 +567,19 @@ namespace ScanOrders.PlantsLib
                 // Each value starts with "','", which closes the value before it. This works only
                 // because the caller leaves the last quote of its own VALUES list open.
                 valuestr += "','" + escapesql(pitems[0].Trackid);
-                valuestr += "','" + Convert.ToString(pitems[0].Picked);
+                valuestr += "','" + Convert.ToString(pitems[0].Picked, CultureInfo.InvariantCulture);
             }
             if (pitems.Count > 1)
             {
                 fieldstr += ",`trackno2`,`trackno2qty`";
                 valuestr += "','" + escapesql(pitems[1].Trackid);
-                valuestr += "','" + Convert.ToString(pitems[1].Picked);
+                valuestr += "','" + Convert.ToString(pitems[1].Picked, CultureInfo.InvariantCulture);
             }
             if (pitems.Count > 2)
             {
                 fieldstr += ",`trackno3`,`trackno3qty`";
                 valuestr += "','" + escapesql(pitems[2].Trackid);
-                valuestr += "','" + Convert.ToString(pitems[2].Picked);
+                valuestr += "','" + Convert.ToString(pitems[2].Picked, CultureInfo.InvariantCulture);
             }
         }
 
@@ -639,9 +641,9 @@ namespace ScanOrders.PlantsLib
             thesql += escapesql(thenewsequence) + "','";
             thesql += escapesql(orderno) + "','";
             thesql += escapesql(oitem.ServerProdId) + "','";
-            // The quantity and price are formatted with the current culture by Convert.ToString.
-            thesql += Convert.ToString(oitem.Qty) + "','";
-            thesql += Convert.ToString(oitem.PrcChg) + "','";
+            // The quantity and price are written with '.' as the decimal point, whatever the culture.
+            thesql += Convert.ToString(oitem.Qty, CultureInfo.InvariantCulture) + "','";
+            thesql += Convert.ToString(oitem.PrcChg, CultureInfo.InvariantCulture) + "','";
             thesql += escapesql(oitem.PriceOrigin);
             thesql += vstr;
 

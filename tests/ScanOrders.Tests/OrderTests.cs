@@ -69,6 +69,8 @@ namespace ScanOrders.Tests
             var line = Assert.Single(CPGlobals.PlantsLib.Ordtl1Repository.GetOrderItems(CPGlobals.ActiveOrderId));
             Assert.Equal(15, line.Qty);
             Assert.Equal("v", line.PriceOrigin);
+            Assert.All(CPGlobals.PlantsLib.PicklistItemRepository.GetPicklistItemsForProduct(line.OrderId, line.ProductId),
+                pick => Assert.Equal(line.Id, pick.Ordtl1Id));
             Assert.Equal("Items: 1", detail.FindByName<Label>("ItemsLabel").Text);
             Assert.Equal("Plants: 15", detail.FindByName<Label>("PlantsLabel").Text);
             Assert.EndsWith("60.00", detail.FindByName<Label>("TotalLabel").Text);

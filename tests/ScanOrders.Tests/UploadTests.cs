@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ScanOrders.PlantsLib;
@@ -124,6 +125,9 @@ namespace ScanOrders.Tests
             Assert.Equal("", vm.QtyStr);
             vm.QtyStr = "5";
             vm.SaveIt();
+            var other = lib.OrderRepository.FindOrder("5002");
+            other.Slsno = "212";
+            lib.OrderRepository.Update(other);
             Upload(phone, "Upload & Delete");
 
             Assert.Equal("Orders uploaded successfully.", phone.Dialog("alert").Message);
@@ -131,6 +135,36 @@ namespace ScanOrders.Tests
             Assert.Equal(35.0, phone.ServerValue("SELECT curqty FROM ordtl1 WHERE orderno='5001'"));
             Assert.Equal(3, phone.ServerValue("SELECT count(*) FROM picklist WHERE orderno='5001'"));
             Assert.Equal(1, phone.ServerValue("SELECT count(*) FROM ordtl1 WHERE orderno='5001'"));
+            Assert.Equal("212", phone.ServerValue("SELECT slsno FROM orders WHERE orderno='5002'"));
+        }
+
+        [Fact]
+        public void AHandheldWithDecimalCommasDownloadsAndUploadsDecimalPoints()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                using var phone = new Handheld();
+                phone.DownloadInventory();
+                var lib = CPGlobals.PlantsLib;
+                Assert.Equal(19.95, lib.ProductRepository.FindProduct("30032B2").CatPrc);
+                lib.OrderRepository.DownloadOrders(lib.CustRepository.FindCustomer("PTGO"));
+                CPGlobals.ActiveOrderId = lib.OrderRepository.FindOrder("5002").Id;
+                var vm = new TrackidCellViewModel(lib.Prdtl2Repository.FindPrdtl2("T0013"));
+                vm.QtyStr = "3";
+                vm.SaveIt();
+                Upload(phone, "Upload & Lock");
+
+                Assert.Equal("Orders uploaded successfully.", phone.Dialog("alert").Message);
+                Assert.Equal(18.5, phone.ServerValue("SELECT prcchg FROM ordtl1 WHERE orderno='5002' AND product='30032B2'"));
+                Assert.Equal("2026-12-22", phone.ServerValue("SELECT dtewtd FROM orders WHERE orderno='5002'"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]
