@@ -137,7 +137,8 @@ public partial class OrderListPage : ContentPage
     }
 
     private void UpdateOrderList(object sender, EventArgs e) {
-        LoadOrders();
+        // Uploads raise this on a worker thread; the bound list is refilled on the main thread.
+        Device.BeginInvokeOnMainThread(LoadOrders);
     }
 
     private void LoadOrders() {
@@ -227,10 +228,14 @@ public partial class OrderListPage : ContentPage
             }
         }
         // The local wipe only happens when the server is reachable, because ClearLocks releases
-        // server-side locks first; offline, nothing is deleted.
+        // server-side locks first; offline, nothing is deleted. Locks that cannot be released are
+        // shown, and the wipe goes on only if the user says so.
         if (CheckForConnection()) {
+            if (!CPGlobals.PlantsLib.OrderRepository.ClearLocks() &&
+                !await UserDialogs.Instance.ConfirmAsync("Error(s) while attempting to clear locks on the server:\r\n" + CPGlobals.PlantsLib.OrderRepository.LastError + "\r\n\r\nDo you wish to delete the order(s) anyway?")) {
+                return;
+            }
             CPGlobals.PlantsLib.PicklistItemRepository.Clear();
-            CPGlobals.PlantsLib.OrderRepository.ClearLocks();
             CPGlobals.PlantsLib.OrderRepository.ClearData();
             CPGlobals.PlantsLib.Ordtl1Repository.Clear();
 
@@ -240,7 +245,7 @@ public partial class OrderListPage : ContentPage
         }
     }
 
-    public void UploadClicked(object sender, EventArgs args, string action) {
+    public async void UploadClicked(object sender, EventArgs args, string action) {
         // With no orders listed, "Delete" still runs ClearAll so leftover local data and locks can
         // be cleared; the other actions have nothing to send.
         if (_displayItems.Count == 0 ) {
@@ -281,7 +286,7 @@ public partial class OrderListPage : ContentPage
         }
 
         // Let the Task run asynchronously
-        Task.Factory.StartNew(() => uploadit(action));
+        await uploadit(action);
     }
 
     public async Task<int> uploadit(string action) {

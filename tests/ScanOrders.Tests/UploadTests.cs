@@ -1,8 +1,10 @@
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using ScanOrders.PlantsLib;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace ScanOrders.Tests
@@ -36,8 +38,12 @@ namespace ScanOrders.Tests
         {
             var list = phone.Main.RootPage;
             phone.Show(list);
+            int offMainThread = 0;
+            ((INotifyCollectionChanged)list.FindByName<ListView>("OrderList").ItemsSource).CollectionChanged +=
+                (sender, e) => offMainThread += MainThread.Instance.IsCurrentThread ? 0 : 1;
             phone.Tap(list, "ActionButton");
             phone.Answer("actionsheet", action);
+            Assert.Equal(0, offMainThread);
         }
 
         [Fact]
@@ -174,6 +180,15 @@ namespace ScanOrders.Tests
             phone.DownloadInventory();
             var lib = CPGlobals.PlantsLib;
             lib.OrderRepository.DownloadOrders(lib.CustRepository.FindCustomer("PTGO"));
+            CPGlobals.CPServer.Sql("ALTER TABLE orders RENAME TO orders_away");
+            Upload(phone, "Delete All From Device");
+            Assert.StartsWith("Error(s) while attempting to clear locks", phone.Dialog("confirm").Message);
+            phone.Answer("confirm", "Cancel");
+            Assert.Equal(2, lib.OrderRepository.GetAllOrders().Count);
+            Assert.Equal(2, lib.PicklistItemRepository.GetPicklistItemsForProduct(lib.OrderRepository.FindOrder("5001").Id,
+                lib.ProductRepository.FindProduct("10001A1").Id).Count);
+
+            CPGlobals.CPServer.Sql("ALTER TABLE orders_away RENAME TO orders");
             Upload(phone, "Delete All From Device");
 
             Assert.Empty(lib.OrderRepository.GetAllOrders());
