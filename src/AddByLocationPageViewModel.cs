@@ -55,9 +55,9 @@ namespace ScanOrders {
                 } else { 
                     if (v != _source) {
                         _source = v;
-                        // LoadProducts runs on a background task and is not awaited, so the setter
-                        // returns before the items for the new location are loaded.
-                        Task.Factory.StartNew(() => { return LoadProducts(); });
+                        // LoadProducts starts here, on the main thread, and is not awaited; it reads
+                        // the lots on a worker thread, so the setter returns before they are loaded.
+                        LoadProducts();
                     }
                 }
             }
@@ -77,6 +77,7 @@ namespace ScanOrders {
                }
               )) {
                 var prdtl2s = await Task.Run(() => { return CPGlobals.PlantsLib.Prdtl2Repository.GetPrdtl2sForLocation(_filtersourcestring); });
+                if (cancelled) return 0;
 
                 if (prdtl2s == null || prdtl2s.Count <= 20) _filternamestring = "";
 

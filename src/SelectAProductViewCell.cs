@@ -107,11 +107,11 @@ namespace ScanOrders
             else
             {
                 // A reused cell with no context has its text blanked so it does not keep showing
-                // the previous product.
+                // the previous product; ClearValue keeps the bindings for the next one.
                 CellItem = null;
-                ProductLabel.Text = "";
-                ProddescLabel.Text = "";
-                AvailLabel.Text = "";
+                ProductLabel.ClearValue(Label.TextProperty);
+                ProddescLabel.ClearValue(Label.TextProperty);
+                AvailLabel.ClearValue(Label.TextProperty);
             }
         }
     }

@@ -228,13 +228,16 @@ namespace ScanOrders
             }
             else
             {
-                // With no context there is nothing to bind, so the visible text is blanked by hand
-                // to stop a reused cell from showing the previous row's values.
+                // With no context there is nothing to bind, so the visible values are blanked by
+                // hand to stop a reused cell from showing the previous row's values; ClearValue
+                // keeps the bindings for the next row, and the captions stay.
                 CellItem = null;
-                AvailLabel.Text = "";
-                PltnmeLabel.Text = "";
-                CatPrcLabel.Text = "";
-                SelldateLabel.Text = "";
+                AvailLabel.ClearValue(Label.TextProperty);
+                PltnmeLabel.ClearValue(Label.TextProperty);
+                CatPrcLabel.ClearValue(Label.TextProperty);
+                DescrLabel.ClearValue(Label.TextProperty);
+                PlantdateValue.ClearValue(Label.TextProperty);
+                SelldateValue.ClearValue(Label.TextProperty);
                 QtyEntry.Text = "";
             }
         }

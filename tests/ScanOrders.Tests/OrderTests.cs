@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using Android.Views;
 using Plugin.CurrentActivity;
@@ -52,7 +53,11 @@ namespace ScanOrders.Tests
             phone.Tap(detail, "AddByLocationButton");
             var add = Assert.IsType<AddByLocationPage>(phone.Top);
             phone.Show(add);
+            int offMainThread = 0;
+            ((INotifyCollectionChanged)add.FindByName<ListView>("TrackidList").ItemsSource).CollectionChanged +=
+                (sender, e) => offMainThread += MainThread.Instance.IsCurrentThread ? 0 : 1;
             phone.Type(add.FindByName<Entry>("SourceEntry"), "F1");
+            Assert.Equal(0, offMainThread);
             Assert.True(add.FindByName<ListView>("TrackidList").IsVisible);
             Assert.True(add.FindByName<Grid>("PlantFilter").IsVisible);
 
@@ -93,6 +98,10 @@ namespace ScanOrders.Tests
             var products = picker.FindByName<ListView>("ProductList");
             var product = Assert.Single(((IEnumerable<Product>)products.ItemsSource));
             Assert.Equal("30032B2", product.ServerProductId);
+            var row = new SelectAProductViewCell { BindingContext = product };
+            row.BindingContext = null;
+            row.BindingContext = CPGlobals.PlantsLib.ProductRepository.FindProduct("10001A1");
+            Assert.Equal("10001A1", Labels(row.View).First().Text);
             products.SelectedItem = product;
             phone.Tap(picker, "SaveButton");
 
