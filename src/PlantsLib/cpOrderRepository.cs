@@ -724,8 +724,13 @@ namespace ScanOrders.PlantsLib
                 return -2;
             }
  
+            // An unchanged header that is not to be locked is not sent again, but the lock taken
+            // when it was downloaded is released, as uploadorderheader does.
             if (ord.Slsno == ord.ServerSlsno && ord.Dtewtd == ord.ServerDtewtd && ord.POnumber == ord.ServerPOnumber && !lockit)
+            {
+                UnlockOrder(ord);
                 return 0;
+            }
 
             string wtd;
 

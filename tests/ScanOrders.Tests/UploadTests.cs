@@ -142,6 +142,7 @@ namespace ScanOrders.Tests
             Assert.Equal(3, phone.ServerValue("SELECT count(*) FROM picklist WHERE orderno='5001'"));
             Assert.Equal(1, phone.ServerValue("SELECT count(*) FROM ordtl1 WHERE orderno='5001'"));
             Assert.Equal("212", phone.ServerValue("SELECT slsno FROM orders WHERE orderno='5002'"));
+            Assert.Equal("", phone.ServerValue("SELECT logname FROM orders WHERE orderno='5001'"));
         }
 
         [Fact]
