@@ -14,7 +14,7 @@ namespace ScanOrders
         /// OnBindingContextChanged.
         /// </summary>
         public static readonly BindableProperty ItemProperty =
-          BindableProperty.Create("CellItem", typeof(global::ScanOrders.PlantsLib.Product),
+          BindableProperty.Create("CellItem", typeof(Product),
               typeof(SelectAProductViewCell), null, BindingMode.OneWay);
 
         Label ProductLabel;
@@ -22,9 +22,9 @@ namespace ScanOrders
         Label AvailLabel;
         const int _fontsize = 14;
 
-        public global::ScanOrders.PlantsLib.Product CellItem
+        public Product CellItem
         {
-            get { return ((global::ScanOrders.PlantsLib.Product)GetValue(ItemProperty)); }
+            get { return ((Product)GetValue(ItemProperty)); }
             set { SetValue(ItemProperty, value); }
         }
 
@@ -102,7 +102,7 @@ namespace ScanOrders
 
             if (BindingContext != null)
             {
-                CellItem = (global::ScanOrders.PlantsLib.Product)BindingContext;
+                CellItem = (Product)BindingContext;
             }
             else
             {
