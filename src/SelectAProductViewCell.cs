@@ -13,7 +13,7 @@ namespace ScanOrders
         /// Holds the Product the cell is showing, kept in step with BindingContext in
         /// OnBindingContextChanged.
         /// </summary>
-        public static readonly BindableProperty ItemProperty =
+        public static readonly BindableProperty CellItemProperty =
           BindableProperty.Create("CellItem", typeof(Product),
               typeof(SelectAProductViewCell), null, BindingMode.OneWay);
 
@@ -24,8 +24,8 @@ namespace ScanOrders
 
         public Product CellItem
         {
-            get { return ((Product)GetValue(ItemProperty)); }
-            set { SetValue(ItemProperty, value); }
+            get { return ((Product)GetValue(CellItemProperty)); }
+            set { SetValue(CellItemProperty, value); }
         }
 
         public SelectAProductViewCell ()

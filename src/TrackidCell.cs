@@ -13,7 +13,7 @@ namespace ScanOrders
         /// Bindable so the cell can hold the TrackidCellViewModel it is showing;
         /// OnBindingContextChanged keeps it in step with BindingContext.
         /// </summary>
-        public static readonly BindableProperty ItemProperty =
+        public static readonly BindableProperty CellItemProperty =
           BindableProperty.Create("CellItem", typeof(TrackidCellViewModel),
               typeof(TrackidCell), null, BindingMode.OneWay);
 
@@ -37,9 +37,9 @@ namespace ScanOrders
 
         public TrackidCellViewModel CellItem
         {
-            get { return ((TrackidCellViewModel)GetValue(ItemProperty)); }
+            get { return ((TrackidCellViewModel)GetValue(CellItemProperty)); }
             set {
-                SetValue(ItemProperty, value);
+                SetValue(CellItemProperty, value);
             }
         }
 
