@@ -69,7 +69,7 @@ namespace ScanOrders
 
             PltnmeLabel = new Label();
             PltnmeLabel.SetBinding(Label.TextProperty, "Pltnme");
-            PltnmeLabel.FontSize = 12;
+            PltnmeLabel.FontSize = _fontsize;
             PltnmeLabel.LineBreakMode = LineBreakMode.NoWrap;
             PltnmeLabel.VerticalTextAlignment = TextAlignment.Center;
             PltnmeLabel.HorizontalTextAlignment = TextAlignment.Start;
@@ -78,7 +78,7 @@ namespace ScanOrders
 
             DescrLabel = new Label();
             DescrLabel.SetBinding(Label.TextProperty, "ProdDescr");
-            DescrLabel.FontSize = 12;
+            DescrLabel.FontSize = _fontsize;
             DescrLabel.LineBreakMode = LineBreakMode.NoWrap;
             DescrLabel.VerticalTextAlignment = TextAlignment.Center;
             DescrLabel.HorizontalTextAlignment = TextAlignment.Start;
@@ -88,7 +88,7 @@ namespace ScanOrders
             CatPrcLabel = new Label();
             CatPrcLabel.SetBinding(Label.TextProperty, "CatPrc");
  
-            CatPrcLabel.FontSize = 12;
+            CatPrcLabel.FontSize = _fontsize;
             CatPrcLabel.LineBreakMode = LineBreakMode.NoWrap;
             CatPrcLabel.WidthRequest = 250;
             CatPrcLabel.VerticalTextAlignment = TextAlignment.Center;
@@ -133,7 +133,7 @@ namespace ScanOrders
             SelldateValue.Style = (Style)Application.Current.Resources["ListText"];
 
            // These sizes are set after each label's Style, so they override any font size the
-           // ListText style gives. The earlier FontSize = 12 lines are replaced here.
+           // ListText style gives. The earlier FontSize lines are replaced here.
            AvailLabel.FontSize = _fontsize;
             PltnmeLabel.FontSize = _fontsize;
             CatPrcLabel.FontSize = _fontsize;
