@@ -48,9 +48,6 @@ namespace ScanOrders
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-
-            var vMyEntryField = (MyEntryField)Element;
-
         }
     }
 }
