@@ -82,7 +82,7 @@ namespace ScanOrders {
                 if (prdtl2s == null || prdtl2s.Count <= 20) _filternamestring = "";
 
                 foreach (var x in prdtl2s) {
-                    TrackidCellViewModel cv = new TrackidCellViewModel(x as PlantsLib.Prdtl2);
+                    TrackidCellViewModel cv = new TrackidCellViewModel(x);
                     _allprdtl2vms.Add(cv);
                     _filterlist.Add(cv);
                 }

@@ -199,7 +199,7 @@ namespace ScanOrders.PlantsLib
             // The count is read back from the local table after the download, so it is what was
             // stored rather than what the server returned.
             int custs = _custrepository.GetAllCustomers().Count;
-			NorviRio.cputilities.Log("Downloaded " + Convert.ToString(custs.ToString() + " customers."));
+			NorviRio.cputilities.Log("Downloaded " + custs.ToString() + " customers.");
 
 			if (dlg != null)
 				dlg.Title = "Loading Reps";
@@ -208,7 +208,7 @@ namespace ScanOrders.PlantsLib
             DateTime repstop = DateTime.Now;
 			TimeSpan reptime = repstop.Subtract(repstart);
 			int reps = _reprepository.GetAllReps().Count;
-			NorviRio.cputilities.Log("Downloaded " + Convert.ToString(reps.ToString() + " reps."));
+			NorviRio.cputilities.Log("Downloaded " + reps.ToString() + " reps.");
 			if (!rc)
             {
 				ScanOrders.Utils.ErrorDisplayPage.DisplayError(_reprepository.LastError);
@@ -223,7 +223,7 @@ namespace ScanOrders.PlantsLib
 			DateTime prodstop = DateTime.Now;
 			TimeSpan prodtime = prodstop.Subtract(prodstart);
 			int prods = _productrepository.GetAllProducts().Count;
-			NorviRio.cputilities.Log("Downloaded " + Convert.ToString(prods.ToString() + " products."));
+			NorviRio.cputilities.Log("Downloaded " + prods.ToString() + " products.");
 			if (!rc)
             {
 				ScanOrders.Utils.ErrorDisplayPage.DisplayError(_productrepository.LastError);
@@ -238,7 +238,7 @@ namespace ScanOrders.PlantsLib
             DateTime inventstop = DateTime.Now;
 			TimeSpan inventtime = inventstop.Subtract(inventstart);
 			int inventitems = _prdtl2repository.GetAllPrdtl2s().Count;
-			NorviRio.cputilities.Log("Downloaded " + Convert.ToString(inventitems.ToString() + " Trackids."));
+			NorviRio.cputilities.Log("Downloaded " + inventitems.ToString() + " Trackids.");
 			if (!rc)
             {
 				ScanOrders.Utils.ErrorDisplayPage.DisplayError(_prdtl2repository.LastError);

@@ -282,32 +282,32 @@ namespace ScanOrders.PlantsLib
             DataColumn dtewtdi = hdrresult.ColumnByFieldname("Dtewtd");
             DataColumn pnoi = hdrresult.ColumnByFieldname("POnumber");
 
-            if ((object)ordnoi == null)
+            if (ordnoi == null)
             {
                 _lasterror = "DownloadOrders: Orderno column not found in scan_getorders result.";
                 return -2;
             }
-            if ((object)shipnoi == null)
+            if (shipnoi == null)
             {
                 _lasterror = "DownloadOrders: Shipno column not found in scan_getorders result.";
                 return -2;
             }
-            if ((object)cusnmei == null)
+            if (cusnmei == null)
             {
                 _lasterror = "DownloadOrders: Cusnme column not found in scan_getorders result.";
                 return -2;
             }
-            if ((object)slsnoi == null)
+            if (slsnoi == null)
             {
                 _lasterror = "DownloadOrders: Slsno column not found in scan_getorders result.";
                 return -2;
             }
-            if ((object)dtewtdi == null)
+            if (dtewtdi == null)
             {
                 _lasterror = "DownloadOrders: Dtewtd column not found in scan_getorders result.";
                 return -2;
             }
-            if ((object)pnoi == null)
+            if (pnoi == null)
             {
                 _lasterror = "DownloadOrders: POnumber column not found in scan_getorders result.";
                 return -2;

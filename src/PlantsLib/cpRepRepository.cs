@@ -122,13 +122,13 @@ namespace ScanOrders.PlantsLib
         /// </summary>
         private string parsereps(CP_RESULT result)
         {
-            cputilities.Log(string.Format("parsereps - START"));
+            cputilities.Log("parsereps - START");
 
             if (result == null)
             {
                 var rkstr = "Error loading results, result is null";
                 cputilities.Log(rkstr);
-                cputilities.Log(string.Format("parsereps - END"));
+                cputilities.Log("parsereps - END");
                 return rkstr;
             }
 
@@ -165,7 +165,7 @@ namespace ScanOrders.PlantsLib
                 }
             }
 
-            cputilities.Log(string.Format("parsereps - END"));
+            cputilities.Log("parsereps - END");
 
             return "";
         }
