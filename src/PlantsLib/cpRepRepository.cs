@@ -126,40 +126,40 @@ namespace ScanOrders.PlantsLib
 
             if (result == null)
             {
-                var rkstr = "Error loading results, result is null";
-                cputilities.Log(rkstr);
+                var errmsg = "Error loading results, result is null";
+                cputilities.Log(errmsg);
                 cputilities.Log("parsereps - END");
-                return rkstr;
+                return errmsg;
             }
 
             // All local reps are deleted before the columns are checked, so a failed parse leaves
             // the table empty rather than holding the old data.
             _repDB.DeleteAll<Rep>();
 
-            var slsnoindex = result.FieldValues.Columns[0];
-            var slsnmeindex = result.FieldValues.Columns[1];
+            var slsnocol = result.FieldValues.Columns[0];
+            var slsnmecol = result.FieldValues.Columns[1];
 
-            if (slsnoindex == null)
+            if (slsnocol == null)
             {
                 return "slsno column not found in query result.";
             }
 
-            if (slsnmeindex == null)
+            if (slsnmecol == null)
             {
                 return "slsnme column not found in query result.";
             }
 
-            foreach (DataRow submission in result.FieldValues.Rows)
+            foreach (DataRow row in result.FieldValues.Rows)
             {
                 // The cast throws if the column holds a non-string value such as DBNull.
-                var slsno = (string)submission[slsnoindex];
+                var slsno = (string)row[slsnocol];
 
                 // Skips duplicate codes, so only the first row for each code is kept; for example,
                 // rows 100/Sam and 100/Sue store only Sam.
                 if (!_repDB.Contains(slsno)) {
                     var rep = new Rep();
-                    rep.Slsno = (string)submission[slsnoindex];
-                    rep.Slsnme = (string)submission[slsnmeindex];
+                    rep.Slsno = (string)row[slsnocol];
+                    rep.Slsnme = (string)row[slsnmecol];
 
                     _repDB.SaveElement<Rep>(rep);
                 }
