@@ -202,14 +202,14 @@ namespace ScanOrders.PlantsLib
                     return -2;
                 }
 
-                CP_RESULT junk = result.GetTable("results");
-                if (junk == null || junk.RowCount == 0)
+                CP_RESULT status = result.GetTable("results");
+                if (status == null || status.RowCount == 0)
                 {
                     _lasterror = "DownloadOrders: Error downloading orders, no result returned from scan_getorders.";
                     return -3;
                 }
-                DataColumn col = junk.FieldValues.Columns[0];
-                string errormsg = (string)junk.FieldValues.Rows[0][col];
+                DataColumn col = status.FieldValues.Columns[0];
+                string errormsg = (string)status.FieldValues.Rows[0][col];
                 if (errormsg != "Success!")
                 {
                     _lasterror = "DownloadOrders: Error downloading orders (from scan_getorders): " + errormsg;
@@ -275,39 +275,39 @@ namespace ScanOrders.PlantsLib
                 return -1;
             }
 
-            DataColumn ordnoi = hdrresult.ColumnByFieldname("Orderno");
-            DataColumn shipnoi = hdrresult.ColumnByFieldname("Shipno");
-            DataColumn cusnmei = hdrresult.ColumnByFieldname("Cusnme");
-            DataColumn slsnoi = hdrresult.ColumnByFieldname("Slsno");
-            DataColumn dtewtdi = hdrresult.ColumnByFieldname("Dtewtd");
-            DataColumn pnoi = hdrresult.ColumnByFieldname("POnumber");
+            DataColumn ordnocol = hdrresult.ColumnByFieldname("Orderno");
+            DataColumn shipnocol = hdrresult.ColumnByFieldname("Shipno");
+            DataColumn cusnmecol = hdrresult.ColumnByFieldname("Cusnme");
+            DataColumn slsnocol = hdrresult.ColumnByFieldname("Slsno");
+            DataColumn dtewtdcol = hdrresult.ColumnByFieldname("Dtewtd");
+            DataColumn ponumbercol = hdrresult.ColumnByFieldname("POnumber");
 
-            if (ordnoi == null)
+            if (ordnocol == null)
             {
                 _lasterror = "DownloadOrders: Orderno column not found in scan_getorders result.";
                 return -2;
             }
-            if (shipnoi == null)
+            if (shipnocol == null)
             {
                 _lasterror = "DownloadOrders: Shipno column not found in scan_getorders result.";
                 return -2;
             }
-            if (cusnmei == null)
+            if (cusnmecol == null)
             {
                 _lasterror = "DownloadOrders: Cusnme column not found in scan_getorders result.";
                 return -2;
             }
-            if (slsnoi == null)
+            if (slsnocol == null)
             {
                 _lasterror = "DownloadOrders: Slsno column not found in scan_getorders result.";
                 return -2;
             }
-            if (dtewtdi == null)
+            if (dtewtdcol == null)
             {
                 _lasterror = "DownloadOrders: Dtewtd column not found in scan_getorders result.";
                 return -2;
             }
-            if (pnoi == null)
+            if (ponumbercol == null)
             {
                 _lasterror = "DownloadOrders: POnumber column not found in scan_getorders result.";
                 return -2;
@@ -316,7 +316,7 @@ namespace ScanOrders.PlantsLib
             foreach (DataRow row in hdrresult.FieldValues.Rows)
             {
 
-                string ordno = (string)row[ordnoi];
+                string ordno = (string)row[ordnocol];
                 Orderh h = _orderDB.FindOrder(ordno);
                 if (h == null)
                 {
@@ -324,22 +324,22 @@ namespace ScanOrders.PlantsLib
                     try
                     {
                         h.Orderno = ordno;
-                        h.Shipno = (string)row[shipnoi];
-                        h.Cusnme = (string)row[cusnmei];
-                        h.Slsno = (string)row[slsnoi];
-                        h.Dtewtd = (DateTime)row[dtewtdi];
-                        h.POnumber = (string)row[pnoi];
+                        h.Shipno = (string)row[shipnocol];
+                        h.Cusnme = (string)row[cusnmecol];
+                        h.Slsno = (string)row[slsnocol];
+                        h.Dtewtd = (DateTime)row[dtewtdcol];
+                        h.POnumber = (string)row[ponumbercol];
                         h.ServerSlsno = h.Slsno;
                         h.ServerDtewtd = h.Dtewtd;
                         h.ServerPOnumber = h.POnumber;
 
-                        Customer cust2 = CPGlobals.PlantsLib.CustRepository.FindCustomer(h.Shipno);
-                        if (cust2 == null)
+                        Customer cust = CPGlobals.PlantsLib.CustRepository.FindCustomer(h.Shipno);
+                        if (cust == null)
                         {
                             _lasterror = "parseheaders: scan_getorders result: Unable to locate customer " + h.Shipno;
                             return -1;
                         }
-                        h.CustId = cust2.Id;
+                        h.CustId = cust.Id;
 
                     }
                     catch (Exception e)
@@ -684,14 +684,14 @@ namespace ScanOrders.PlantsLib
                     return -5;
                 }
 
-                CP_RESULT junk = result.GetTable("results");
-                if (junk == null || junk.RowCount == 0)
+                CP_RESULT status = result.GetTable("results");
+                if (status == null || status.RowCount == 0)
                 {
                     _lasterror = "uploadorderheader: Error from scan_finishorderh, no result returned.";
                     return -6;
                 }
-                DataColumn col = junk.FieldValues.Columns[0];
-                string errormsg = (string)junk.FieldValues.Rows[0][col];
+                DataColumn col = status.FieldValues.Columns[0];
+                string errormsg = (string)status.FieldValues.Rows[0][col];
                 if (errormsg != "Success!")
                 {
                     _lasterror = "uploadorderheader: scan_finishorderh returned an error: " + errormsg;
@@ -766,14 +766,14 @@ namespace ScanOrders.PlantsLib
                     return -5;
                 }
 
-                CP_RESULT junk = result.GetTable("results");
-                if (junk == null || junk.RowCount == 0)
+                CP_RESULT status = result.GetTable("results");
+                if (status == null || status.RowCount == 0)
                 {
                     _lasterror = "updateorderheader: Error from scan_finishorderh, no result returned.";
                     return -6;
                 }
-                DataColumn col = junk.FieldValues.Columns[0];
-                string errormsg = (string)junk.FieldValues.Rows[0][col];
+                DataColumn col = status.FieldValues.Columns[0];
+                string errormsg = (string)status.FieldValues.Rows[0][col];
                 if (errormsg != "Success!")
                 {
                     _lasterror = "updateorderheader: scan_finishorderh returned an error: " + errormsg;
