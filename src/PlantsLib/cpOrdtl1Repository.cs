@@ -310,11 +310,11 @@ namespace ScanOrders.PlantsLib
 
 
 
-                foreach (DataRow ord in detailresult.FieldValues.Rows)
+                foreach (DataRow row in detailresult.FieldValues.Rows)
                 {
                     // These direct casts throw if the server sends a column with another type. The
                     // outer catch turns that into a -1 result.
-                    string theorderid = (string)ord[theorderno];
+                    string theorderid = (string)row[theorderno];
 
                     Orderh orderheader =
                         CPGlobals.PlantsLib.OrderRepository.FindOrder(theorderid);
@@ -326,12 +326,12 @@ namespace ScanOrders.PlantsLib
                     }
                     else
                     {
-                        int thelineid = (int)ord[thelineno];
-                        string theprodid = (string)ord[theproduct];
-                        Product theproduct2 =
+                        int thelineid = (int)row[thelineno];
+                        string theprodid = (string)row[theproduct];
+                        Product product =
                             CPGlobals.PlantsLib.ProductRepository.FindProduct(theprodid);
 
-                        if (theproduct2 == null)
+                        if (product == null)
                             _lasterror += "ParseDetails: Unable to locate Product " + theprodid +
                                 " for Order #" + theorderid + ". Check scan_getorders script output.\n";
                         else
@@ -352,21 +352,21 @@ namespace ScanOrders.PlantsLib
                                     lineitem.OrderId = orderheader.Id;
                                     lineitem.Linenumber = thelineid;
                                     lineitem.ServerProdId = theprodid;
-                                    lineitem.ProductId = theproduct2.Id;
-                                    lineitem.Qty = (double)ord[thecurqty]; // Stored as double
+                                    lineitem.ProductId = product.Id;
+                                    lineitem.Qty = (double)row[thecurqty]; // Stored as double
                                     
                                     // PrevQty starts equal to the server quantity, so the loaded
                                     // quantity serves as the baseline for later changes.
                                     lineitem.PrevQty = lineitem.Qty;
 
-                                    lineitem.PrcChg = (double)ord[theprcchg];
-                                    lineitem.PriceOrigin = (string)ord[thepriceorig];
+                                    lineitem.PrcChg = (double)row[theprcchg];
+                                    lineitem.PriceOrigin = (string)row[thepriceorig];
                                     // The line item has to be saved first so it has an Id to link
                                     // the existing picks to.
                                     _ordtl1DB.SaveElement<Ordtl1>(lineitem);
 
                                     //Now do any associated picklist items
-                                    foreach (PicklistItem pitem in CPGlobals.PlantsLib.PicklistItemRepository.GetPicklistItemsForProduct(orderheader.Id, theproduct2.Id))
+                                    foreach (PicklistItem pitem in CPGlobals.PlantsLib.PicklistItemRepository.GetPicklistItemsForProduct(orderheader.Id, product.Id))
                                     {
                                         pitem.Ordtl1Id = lineitem.Id;
                                         CPGlobals.PlantsLib.PicklistItemRepository.SavePicklistItem(pitem, false);
@@ -516,19 +516,19 @@ namespace ScanOrders.PlantsLib
                 }
                 // The result set is 'results' and will always contain a single row and column
                 // to hold the result of the process.
-                CP_RESULT picklistresult = theresult.GetTable("results");
-                if (picklistresult == null || picklistresult.RowCount == 0)
+                CP_RESULT status = theresult.GetTable("results");
+                if (status == null || status.RowCount == 0)
                 {
                     _lasterror = "UploadOrderItems: scan_finishordtl1: no result returned.";
                     return false;
                 }
-                DataColumn row1 = picklistresult.FieldValues.Columns[0];
+                DataColumn col = status.FieldValues.Columns[0];
                 // Only the exact text "Success!" counts as success. Any other value is passed on
                 // as the error text.
-                string theresult2 = (string)picklistresult.FieldValues.Rows[0][row1];
-                if (theresult2 != "Success!")
+                string errormsg = (string)status.FieldValues.Rows[0][col];
+                if (errormsg != "Success!")
                 {
-                    _lasterror = "UploadOrderItems: scan_finishordtl1 returned an error: " + theresult2;
+                    _lasterror = "UploadOrderItems: scan_finishordtl1 returned an error: " + errormsg;
                     return false;
                 }
             }
