@@ -230,16 +230,16 @@ namespace ScanOrders.PlantsLib
 
                 // An empty string back from parseproducts means success. Any other text is the
                 // error message.
-                string msg2 = parseproducts(productres);
+                string parseerror = parseproducts(productres);
 
                 t3 = DateTime.Now;
 
-                if (msg2.Length > 0)
+                if (parseerror.Length > 0)
                 {
-                    string msg3 = "DownloadProducts: error parsing table returned by scan_getproducts: " + msg2;
-                    NorviRio.cputilities.Log(msg3);
-                    _lasterror = msg3;
-                    Acr.UserDialogs.UserDialogs.Instance.Alert(msg3, "Error!");
+                    string msg = "DownloadProducts: error parsing table returned by scan_getproducts: " + parseerror;
+                    NorviRio.cputilities.Log(msg);
+                    _lasterror = msg;
+                    Acr.UserDialogs.UserDialogs.Instance.Alert(msg, "Error!");
                     return TimeSpan.Zero;
                 }
             }
