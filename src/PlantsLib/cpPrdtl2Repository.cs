@@ -19,19 +19,19 @@ namespace ScanOrders.PlantsLib
 
 		CPSettings _settings;
         Prdtl2Database _prdtl2DB;
-		ISourceRepository _sourceDB;
-		IProductRepository _productDB;
+		ISourceRepository _sourceRep;
+		IProductRepository _productRep;
 
 		/// <summary>
 		/// The database path comes from the global CPSettings, not from the settings passed in. The
 		/// passed settings are used only for the username sent to the server.
 		/// </summary>
-		public cpPrdtl2Repository(CPSettings settings, ISourceRepository srcdb, IProductRepository proddb)
+		public cpPrdtl2Repository(CPSettings settings, ISourceRepository sourceRepository, IProductRepository productRepository)
         {
 			_settings = settings;
             _prdtl2DB = new Prdtl2Database(CPGlobals.Settings.DatabaseLocation);
-			_sourceDB = srcdb;
-			_productDB = proddb;
+			_sourceRep = sourceRepository;
+			_productRep = productRepository;
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace ScanOrders.PlantsLib
                     if (productid != null && productid.Length > 0)
                     {
 						// Find the product ID
-						Product product = _productDB.FindProduct(productid);
+						Product product = _productRep.FindProduct(productid);
 						// The lot is kept only when its product already exists in the local
 						// product store, so products must be loaded before inventory. Rows for
 						// unknown products are dropped without a message.
@@ -297,7 +297,7 @@ namespace ScanOrders.PlantsLib
 								trackidrec.Selldate = date.ToString("MM/dd/yy");
 								trackidrec.Forsale = (double)dr[forsalecol];
 								// See if we have this source id?
-								Source src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+								Source src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 								// Fields are matched by server source id. A location not yet known
 								// locally is created from this row's Sname, so later rows in the
 								// same download find it through FindSource.
@@ -310,7 +310,7 @@ namespace ScanOrders.PlantsLib
 									src = new Source();
 									src.ServerSourceId = trackidrec.ServerSourceId;
 									src.Sname = (string)dr[snamecol];
-									_sourceDB.SaveSource(src);
+									_sourceRep.SaveSource(src);
 									// This reads src.Id right after SaveSource, so the local id
 									// must be set on the object by the save for the lot to point
 									// at the new location.
@@ -361,7 +361,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			Source src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			Source src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -372,7 +372,7 @@ namespace ScanOrders.PlantsLib
 				// created here, unlike during a download.
 				trackidrec.SourceId = -1;
 			}
-			Product product = _productDB.FindProduct(trackidrec.ServerProductId);
+			Product product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -398,7 +398,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -407,7 +407,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -429,7 +429,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "04/15/18";
 			trackidrec.Selldate = "06/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -438,7 +438,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -460,7 +460,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -469,7 +469,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -491,7 +491,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -500,7 +500,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -522,7 +522,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "03/15/18";
 			trackidrec.Selldate = "05/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -531,7 +531,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -553,7 +553,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -562,7 +562,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -584,7 +584,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -593,7 +593,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -615,7 +615,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "03/15/18";
 			trackidrec.Selldate = "05/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -624,7 +624,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -646,7 +646,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -655,7 +655,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -677,7 +677,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -686,7 +686,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -708,7 +708,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "03/15/18";
 			trackidrec.Selldate = "05/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -717,7 +717,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -739,7 +739,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -748,7 +748,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -770,7 +770,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -779,7 +779,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -801,7 +801,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "03/15/18";
 			trackidrec.Selldate = "05/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -810,7 +810,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -832,7 +832,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -841,7 +841,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -863,7 +863,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -872,7 +872,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -894,7 +894,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "03/15/18";
 			trackidrec.Selldate = "05/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -903,7 +903,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -925,7 +925,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "01/15/18";
 			trackidrec.Selldate = "03/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -934,7 +934,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -958,7 +958,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "02/15/18";
 			trackidrec.Selldate = "04/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -967,7 +967,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;
@@ -989,7 +989,7 @@ namespace ScanOrders.PlantsLib
 			trackidrec.Plantdate = "03/15/18";
 			trackidrec.Selldate = "05/15/18";
 			trackidrec.Forsale = 100;
-			src = _sourceDB.FindSource(trackidrec.ServerSourceId);
+			src = _sourceRep.FindSource(trackidrec.ServerSourceId);
 			if (src != null)
 			{
 				trackidrec.SourceId = src.Id;
@@ -998,7 +998,7 @@ namespace ScanOrders.PlantsLib
 			{
 				trackidrec.SourceId = -1;
 			}
-			product = _productDB.FindProduct(trackidrec.ServerProductId);
+			product = _productRep.FindProduct(trackidrec.ServerProductId);
 			if (product != null)
 			{
 				trackidrec.ProductId = product.Id;

@@ -10,17 +10,17 @@ namespace ScanOrders.PlantsLib
     public class cpProductRepository : IProductRepository
     {
         ProductDatabase _productDB;
-        IPlantRepository _plantDB;
+        IPlantRepository _plantRep;
         CPSettings _settings;
 
         private string _lasterror = "";
         public string LastError { get { return _lasterror; } }
 
-        public cpProductRepository(CPSettings settings, IPlantRepository plantdb)
+        public cpProductRepository(CPSettings settings, IPlantRepository plantRepository)
         {
             _settings = settings;
             _productDB = new ProductDatabase(CPGlobals.Settings.DatabaseLocation);
-            _plantDB = plantdb;
+            _plantRep = plantRepository;
         }
 
         public void Clear()
@@ -416,7 +416,7 @@ namespace ScanOrders.PlantsLib
             // Plants are saved before products. A failure while inserting products can leave the
             // plants already saved.
             if (plantlist.Count > 0)
-                _plantDB.LoadPlants(plantlist);
+                _plantRep.LoadPlants(plantlist);
 
             if (prodlist.Count > 0)
             {
