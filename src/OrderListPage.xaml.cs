@@ -439,12 +439,12 @@ public partial class OrderListPage : ContentPage
         _navigating = true;
         // a picker page using a viewmodel 
         SelectACustomerViewModel selVM = new SelectACustomerViewModel("orders");
-        Customer vm = await SelectACustomerPage.SelectACustomer(Navigation, selVM);
-            if (vm != null) {
+        Customer cust = await SelectACustomerPage.SelectACustomer(Navigation, selVM);
+            if (cust != null) {
                 // A negative result is a failure, with an empty LastError replaced by a generic
                 // message. A result of 1 with a LastError is treated as a warning; the list is
                 // reloaded in every case.
-                int iret = CPGlobals.PlantsLib.OrderRepository.DownloadOrders(vm);
+                int iret = CPGlobals.PlantsLib.OrderRepository.DownloadOrders(cust);
                 if (iret < 0) {
                     String text = CPGlobals.PlantsLib.OrderRepository.LastError;
                     if (text.Length == 0) {
