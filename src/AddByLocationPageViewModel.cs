@@ -45,16 +45,16 @@ namespace ScanOrders {
                     OnPropertyChanged("Prdtl2s");
                     return;
                 }
-                var v = CPGlobals.PlantsLib.SourceRepository.FindSource(value);
+                var src = CPGlobals.PlantsLib.SourceRepository.FindSource(value);
                 // An unknown code clears the selected source but leaves the previously loaded
                 // items in place.
-                if (v == null) {
+                if (src == null) {
                     _source = null;
                     OnPropertyChanged("Prdtl2s");
                     return;
                 } else { 
-                    if (v != _source) {
-                        _source = v;
+                    if (src != _source) {
+                        _source = src;
                         // LoadProducts starts here, on the main thread, and is not awaited; it reads
                         // the lots on a worker thread, so the setter returns before they are loaded.
                         LoadProducts();

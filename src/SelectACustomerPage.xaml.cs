@@ -83,10 +83,10 @@ namespace ScanOrders
 		{
 
 			// Reads the list's own selection, which may be null when nothing was picked.
-			var x = (Customer)CustList.SelectedItem;
+			var cust = (Customer)CustList.SelectedItem;
 
 			if (_taskCompletionSource != null)
-				_taskCompletionSource.SetResult(x);
+				_taskCompletionSource.SetResult(cust);
 			// Cleared after completing so a second tap does nothing instead of calling SetResult
 			// again on a finished task.
 			_taskCompletionSource = null;
